@@ -71,6 +71,7 @@ namespace MsgViewer {
             nodeTree = new Node("Desktop", "DesktopRoot", "", 0, 0);
             nodeTree.Parent = null;
             nodeTree.State = 1;
+            treeDataSourceObj.Root = nodeTree;
 
             curSelectedRow = 0;
             curSelectedRowName = "";
