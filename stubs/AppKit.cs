@@ -404,8 +404,10 @@ namespace AppKit {
     {
         internal bool Animating;
 
+        // Printed at once too, as the window is printed only when the command's work has ended.
         public void StartAnimation (NSObject sender) {
             Animating = true;
+            Console.WriteLine (Name + ": turning");
         }
 
         public void StopAnimation (NSObject sender) {

@@ -112,6 +112,7 @@ namespace MsgViewer.Tests {
 
             Assert.Equal (1, Count (output, "Alert \"Already Exists\": Selected folder(s) already exists."));
             Assert.Equal ("TreeOutlineView:\n  0 v [ ] Desktop\n  1   v [ ] mail\n  2     v [ ] sub\n  3         [ ] deep\n", Tree (LastWindow (output)));
+            Assert.Contains ("Chosen: " + folder + "\nWaitCursor: turning\n", output);
             Assert.Contains ("WaitCursor: stopped", LastWindow (output));
         }
 
@@ -164,7 +165,7 @@ namespace MsgViewer.Tests {
             Folder ("mail/sub/deep");
 
             var (output, _) = Run ("click Add Files", first, second, "", "click Add Folder", folder, "", "click TreeOutlineView 1",
-                "check TreeOutlineView 1", "check TreeOutlineView 4", "check TreeOutlineView 2", "check TreeOutlineView 2", "click Remove",
+                "check TreeOutlineView 0", "check TreeOutlineView 1", "check TreeOutlineView 4", "check TreeOutlineView 2", "check TreeOutlineView 2", "click Remove",
                 "click Add Files", first, "");
 
             string window = LastWindow (output);
