@@ -32,10 +32,6 @@ namespace AppKit {
         readonly BlockingCollection<Action> queue = new BlockingCollection<Action> ();
         int running;
 
-        internal void Add (Action action) {
-            queue.Add (action);
-        }
-
         public override void Post (SendOrPostCallback callback, object state) {
             queue.Add (() => callback (state));
         }
@@ -141,7 +137,7 @@ namespace AppKit {
             foreach (NSObject view in All (window)) {
                 string label = view.Name == null ? "" : view.Name + ": ";
                 if (view is NSOutlineView outline) {
-                    Console.WriteLine (view.Name + ":");
+                    Console.WriteLine (label.TrimEnd ());
                     NSTableColumn column = outline.Children.OfType<NSTableColumn> ().First ();
                     List<(NSObject Item, string Indent)> rows = outline.Rows ();
                     for (int row = 0; row < rows.Count; row++) {

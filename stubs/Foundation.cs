@@ -43,7 +43,7 @@ namespace Foundation {
         }
 
         public void BeginInvokeOnMainThread (Action action) {
-            RunLoop.Main.Add (action);
+            RunLoop.Main.Post (state => action (), null);
         }
 
         public void Dispose () {
