@@ -24,6 +24,8 @@ namespace MsgViewer {
 
         int AddFolderFlag;
         bool downFlag;
+        // The worker of the latest tree click. Only it may fill the table.
+        BackgroundWorker tableWorker;
 
         NSStoryboard storyboard;
         NSViewController controller;
@@ -429,7 +431,7 @@ namespace MsgViewer {
                     string dir = Url.Path;
                     // The duplicate check ends the whole batch only when exactly one folder was
                     // chosen. In that case the alert is shown and the flag and spinner are reset
-                    // before returning.
+                    // before returning. Otherwise a folder already added is skipped.
                     if (FindFileInInputList(dir) && nSArrays.Length == 1) {
 
                         BeginInvokeOnMainThread(() => {
@@ -440,6 +442,9 @@ namespace MsgViewer {
                             HideProgressBar();
                         });
                         return;
+                    }
+                    if (FindFileInInputList(dir)) {
+                        continue;
                     }
                     inputList.Add(dir);
                     DirectoryInfo dInfo = new DirectoryInfo(dir);
@@ -463,9 +468,10 @@ namespace MsgViewer {
                     BeginInvokeOnMainThread(() => {
                         RefreshTree();
                     });
-                    // Clears the reentry guard set in AddFolder, so another Add Folder can start.
-                    AddFolderFlag = 0;
                 }
+                // Clears the reentry guard set in AddFolder once every chosen folder is added, so
+                // another Add Folder can start.
+                AddFolderFlag = 0;
                 BeginInvokeOnMainThread(() => {
                     HideProgressBar();
                 });
@@ -607,10 +613,12 @@ namespace MsgViewer {
                     ifHaveAtt = "true";
                 }
 
-                tableDataSourceObj.TableList.Clear();
-                tableDataSourceObj.TableList.Add(new Table(ifHaveAtt, message.From.ToString(), message.To.ToString(), message.Subject, message.Date.ToString(), mapimsg.DeliveryTime.ToString(), dLength.ToString(), mapimsg));
                 BeginInvokeOnMainThread(() => {
-                    ShowFooterStatus();
+                    if (sender == tableWorker) {
+                        tableDataSourceObj.TableList.Clear();
+                        tableDataSourceObj.TableList.Add(new Table(ifHaveAtt, message.From.ToString(), message.To.ToString(), message.Subject, message.Date.ToString(), mapimsg.DeliveryTime.ToString(), dLength.ToString(), mapimsg));
+                        ShowFooterStatus();
+                    }
                 });
                 BeginInvokeOnMainThread(() => {
                     RefreshTable();
@@ -626,7 +634,11 @@ namespace MsgViewer {
                 });
                 string msg = string.Format("{0} exception caught", ex);
                 Log.WriteErrorLog(" " + msg + " in VC.DFIT02");
-                FooterLabelText.StringValue = " ";
+                BeginInvokeOnMainThread(() => {
+                    if (sender == tableWorker) {
+                        FooterLabelText.StringValue = " ";
+                    }
+                });
             }
         }
 
@@ -681,7 +693,11 @@ namespace MsgViewer {
                     if (mapimsg.Attachments.Count > 0) {
                         ifHaveAtt = "true";
                     }
-                    tableDataSourceObj.TableList.Add(new Table(ifHaveAtt, message.From.ToString(), message.To.ToString(), message.Subject, message.Date.ToString(), mapimsg.DeliveryTime.ToString(), dLength.ToString(), mapimsg));
+                    BeginInvokeOnMainThread(() => {
+                        if (sender == tableWorker) {
+                            tableDataSourceObj.TableList.Add(new Table(ifHaveAtt, message.From.ToString(), message.To.ToString(), message.Subject, message.Date.ToString(), mapimsg.DeliveryTime.ToString(), dLength.ToString(), mapimsg));
+                        }
+                    });
                     // The table is reloaded after each row, so messages appear while the scan
                     // continues.
                     BeginInvokeOnMainThread(() => {
@@ -786,6 +802,7 @@ namespace MsgViewer {
                                 ResetMailDetails();
                                 RPaneTable.ReloadData();
                                 ResetFooterStatus();
+                                tableWorker = null;
                             }
                             RemoveItemFromInputList(node.FullName);
                             node.Parent.NodeList.RemoveAt(i);
@@ -1066,12 +1083,14 @@ namespace MsgViewer {
                 if (selNode.itemFlag == 2) {
                     BackgroundWorker fileWorker = new BackgroundWorker();
                     fileWorker.DoWork += new DoWorkEventHandler(DisplayFileInTable);
+                    tableWorker = fileWorker;
                     fileWorker.RunWorkerAsync(selNode.Name);
                     return;
                 }
                 if (selNode.itemFlag == 1) {
                     BackgroundWorker folderWorker = new BackgroundWorker();
                     folderWorker.DoWork += new DoWorkEventHandler(DisplayFolderFileInTable);
+                    tableWorker = folderWorker;
                     folderWorker.RunWorkerAsync(selNode.FullName);
                 }
             }

@@ -103,15 +103,15 @@ namespace MsgViewer.Tests {
         }
 
         [Fact]
-        public void AddFolderBuildsTheWholeSubfolderTreeAndAlertsForTheSameFolderAlone () {
-            string folder = Folder ("mail");
+        public void AddFolderBuildsTheWholeSubfolderTreeAndSkipsTheSameFolder () {
+            string folder = Folder ("mail"), other = Folder ("other");
             Folder ("mail/sub/deep");
 
             var (output, _) = Run ("click Add Folder", folder, "", "expand TreeOutlineView 2",
-                "click Add Folder", folder, "", "click Add Folder", "");
+                "click Add Folder", folder, "", "click Add Folder", "", "click Add Folder", folder, other, "");
 
             Assert.Equal (1, Count (output, "Alert \"Already Exists\": Selected folder(s) already exists."));
-            Assert.Equal ("TreeOutlineView:\n  0 v [ ] Desktop\n  1   v [ ] mail\n  2     v [ ] sub\n  3         [ ] deep\n", Tree (LastWindow (output)));
+            Assert.Equal ("TreeOutlineView:\n  0 v [ ] Desktop\n  1   v [ ] mail\n  2     v [ ] sub\n  3         [ ] deep\n  4     [ ] other\n", Tree (LastWindow (output)));
             Assert.Contains ("Chosen: " + folder + "\nWaitCursor: turning\n", output);
             Assert.Contains ("WaitCursor: stopped", LastWindow (output));
         }
