@@ -27,13 +27,6 @@ namespace MsgViewer {
 
         public int State { get; set; }
 
-        /// <summary>
-        /// The children: the same list as NodeList, under the name that the tree walks use.
-        /// </summary>
-        public List<Node> leaf {
-            get { return NodeList; }
-        }
-
         public bool HasChildren {
             get { return NodeList.Count > 0; }
         }

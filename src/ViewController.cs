@@ -153,7 +153,7 @@ namespace MsgViewer {
                 TreeOutlineView.ReloadData();
                 TreeOutlineView.ExpandItem(nodeTree, false);
                 if (nodeTree.HasChildren) {
-                    foreach (Node obj in nodeTree.leaf) {
+                    foreach (Node obj in nodeTree.NodeList) {
                         TreeOutlineView.ExpandItem(obj, false);
                     }
                 }
@@ -517,7 +517,7 @@ namespace MsgViewer {
                     objSub.Parent = nn;
                     // The child's own subtree is filled before the child is linked to its parent.
                     AddSubDir(subdir, objSub);
-                    nn.leaf.Add(objSub);
+                    nn.NodeList.Add(objSub);
                 }
             }
             catch (Exception ex) {
@@ -788,7 +788,7 @@ namespace MsgViewer {
                     }
                     // i tracks the position of the scanned sibling, so the match can be removed by
                     // index without a second search.
-                    foreach (Node list in node.Parent.leaf) {
+                    foreach (Node list in node.Parent.NodeList) {
                         if (list.State == 2) {
                             removeFlag = removeFlag + 1;
 
@@ -822,7 +822,7 @@ namespace MsgViewer {
                 // Child lists are walked after the node's own check, so a pass can descend into a
                 // subtree whose root was kept.
                 if (node.HasChildren) {
-                    foreach (Node obj in node.leaf) {
+                    foreach (Node obj in node.NodeList) {
                         DeleteNodes(obj);
 
                     }
@@ -838,7 +838,7 @@ namespace MsgViewer {
             try {
                 node.State = 1;
                 if (node.HasChildren) {
-                    foreach (Node obj in node.leaf) {
+                    foreach (Node obj in node.NodeList) {
                         ResetNodes(obj);
 
                     }
