@@ -30,7 +30,7 @@ namespace MsgViewer {
         NSStoryboard storyboard;
         NSViewController controller;
         NSWindow window;
-        NSUrl[] nSArrays;
+        NSUrl[] folderUrls;
         int removeFlag, curSelectedRow, deleteFlag;
         string curSelectedRowName;
 
@@ -90,8 +90,8 @@ namespace MsgViewer {
                 controller = storyboard.InstantiateControllerWithIdentifier("ExitSBI") as ExitDlg;
                 window = NSWindow.GetWindowWithContentViewController(controller);
                 window.MakeKeyAndOrderFront(this);
-                NSWindowController nib = new NSWindowController(window);
-                nib.ShowWindow(this);
+                NSWindowController windowController = new NSWindowController(window);
+                windowController.ShowWindow(this);
             }
             this.downFlag = true;
         }
@@ -193,9 +193,9 @@ namespace MsgViewer {
                 }
 
                 if (result == 1) {
-                    NSUrl[] nSArray = openPanel.Urls;
+                    NSUrl[] fileUrls = openPanel.Urls;
 
-                    if (nSArray.Length == 0) {
+                    if (fileUrls.Length == 0) {
                         Log.WriteErrorLog("dlg.Urls size is 0 in VC.AF02");
                         var popup = new NSAlert() {
                             AlertStyle = NSAlertStyle.Informational,
@@ -207,10 +207,10 @@ namespace MsgViewer {
 
                         return;
                     }
-                    foreach (NSUrl Url in nSArray) {
-                        string fileName = Url.Path;
+                    foreach (NSUrl url in fileUrls) {
+                        string fileName = url.Path;
                         if (FindFileInInputList(fileName)) {
-                            if (nSArray.Length == 1) {
+                            if (fileUrls.Length == 1) {
                                 var popup = new NSAlert() {
                                     AlertStyle = NSAlertStyle.Informational,
                                     Icon = NSImage.ImageNamed(NSImageName.Info),
@@ -357,9 +357,9 @@ namespace MsgViewer {
                 if (result == 1) {
                     ShowProgressBar();
                     // Stored in a field because FillDataForTree reads it from the worker thread.
-                    nSArrays = openPanel.Urls;
+                    folderUrls = openPanel.Urls;
 
-                    if (nSArrays.Length == 0) {
+                    if (folderUrls.Length == 0) {
                         Log.WriteErrorLog("dlg.Urls size is 0 in VC.AFOL02");
                         var popup = new NSAlert() {
                             AlertStyle = NSAlertStyle.Informational,
@@ -427,12 +427,12 @@ namespace MsgViewer {
             try {
                 Node obj;
 
-                foreach (NSUrl Url in nSArrays) {
-                    string dir = Url.Path;
+                foreach (NSUrl url in folderUrls) {
+                    string dir = url.Path;
                     // The duplicate check ends the whole batch only when exactly one folder was
                     // chosen. In that case the alert is shown and the flag and spinner are reset
                     // before returning. Otherwise a folder already added is skipped.
-                    if (FindFileInInputList(dir) && nSArrays.Length == 1) {
+                    if (FindFileInInputList(dir) && folderUrls.Length == 1) {
 
                         BeginInvokeOnMainThread(() => {
                             AddFolderAlert();
@@ -491,7 +491,7 @@ namespace MsgViewer {
         /// nodes. Folders are listed when a message table is loaded. An exception, such as a denied
         /// directory, is logged and skips the rest of that level.
         /// </summary>
-        public void AddSubDir(string dir, Node nn) {
+        public void AddSubDir(string dir, Node parentNode) {
             try {
                 string[] subFiles, subDirs;
                 subFiles = System.IO.Directory.GetDirectories(dir, "*.*", SearchOption.TopDirectoryOnly);
@@ -514,10 +514,10 @@ namespace MsgViewer {
                     }
 
                     objSub.State = 1;
-                    objSub.Parent = nn;
+                    objSub.Parent = parentNode;
                     // The child's own subtree is filled before the child is linked to its parent.
                     AddSubDir(subdir, objSub);
-                    nn.NodeList.Add(objSub);
+                    parentNode.NodeList.Add(objSub);
                 }
             }
             catch (Exception ex) {
@@ -728,8 +728,8 @@ namespace MsgViewer {
                 controller = storyboard.InstantiateControllerWithIdentifier("ExitSBI") as ExitDlg;
                 window = NSWindow.GetWindowWithContentViewController(controller);
                 window.MakeKeyAndOrderFront(this);
-                NSWindowController nib = new NSWindowController(window);
-                nib.ShowWindow(this);
+                NSWindowController windowController = new NSWindowController(window);
+                windowController.ShowWindow(this);
             }
             catch (Exception ex) {
                 string msg = string.Format("{0} exception caught", ex);
@@ -788,12 +788,12 @@ namespace MsgViewer {
                     }
                     // i tracks the position of the scanned sibling, so the match can be removed by
                     // index without a second search.
-                    foreach (Node list in node.Parent.NodeList) {
-                        if (list.State == 2) {
+                    foreach (Node sibling in node.Parent.NodeList) {
+                        if (sibling.State == 2) {
                             removeFlag = removeFlag + 1;
 
                         }
-                        if (list.State == 2 && node.Name == list.Name) {
+                        if (sibling.State == 2 && node.Name == sibling.Name) {
                             // If the removed node is the one whose messages fill the table, the
                             // table, details and footer are cleared so they do not show a removed
                             // entry.
