@@ -222,9 +222,7 @@ namespace MsgViewer {
                             continue;
                         }
                         inputList.Add(fileName);
-                        Node obj;
-
-                        obj = new Node(fileName, fileName, "", 2, 0);
+                        Node obj = new Node(fileName, fileName, "", 2, 0);
 
 
                         if (obj == null) {
@@ -493,10 +491,8 @@ namespace MsgViewer {
         /// </summary>
         public void AddSubDir(string dir, Node parentNode) {
             try {
-                string[] subFiles, subDirs;
-                subFiles = System.IO.Directory.GetDirectories(dir, "*.*", SearchOption.TopDirectoryOnly);
+                string[] subDirs = System.IO.Directory.GetDirectories(dir, "*.*", SearchOption.TopDirectoryOnly);
 
-                subDirs = subFiles;
                 if (subDirs.Length == 0) {
                     return;
                 }
@@ -504,8 +500,7 @@ namespace MsgViewer {
                 foreach (string subdir in subDirs) {
                     DirectoryInfo subDirInfo = new DirectoryInfo(subdir);
                     string subDirName = subDirInfo.Name;
-                    Node objSub;
-                    objSub = new Node(subDirName, subdir, "", 1, 0);
+                    Node objSub = new Node(subDirName, subdir, "", 1, 0);
 
                     if (objSub == null) {
                         Log.WriteErrorLog(" Memory allocation error in VC.ASD01 for " + subdir);
@@ -596,19 +591,16 @@ namespace MsgViewer {
                     Log.WriteErrorLog(" " + msg + " in VC.DFIT01");
                 }
 
-                string ifHaveAtt;
-                ifHaveAtt = "false";
+                string ifHaveAtt = "false";
                 // The division is integer division done before the conversion to double, so sizes
                 // are truncated to whole KB. For example, 2047 bytes gives 1 and 500 bytes gives
                 // 0.
                 double dLength = new System.IO.FileInfo(strFile).Length / 1024;
-                MailMessage message = null;
-                MapiMessage mapimsg = null;
-                message = MailMessage.Load(strFile);
+                MailMessage message = MailMessage.Load(strFile);
                 // The conversion to MapiMessage supplies the attachment count, the delivery time
                 // and the Cc, Bcc and body read later in TableViewClick, which are stored as the
                 // row's last column.
-                mapimsg = MapiMessage.FromMailMessage(message, MapiConversionOptions.UnicodeFormat);
+                MapiMessage mapimsg = MapiMessage.FromMailMessage(message, MapiConversionOptions.UnicodeFormat);
                 if (mapimsg.Attachments.Count > 0) {
                     ifHaveAtt = "true";
                 }
@@ -682,14 +674,11 @@ namespace MsgViewer {
                     Log.WriteErrorLog(" " + msg + " in VC.DFFIT01");
                 }
                 foreach (string strFile in Directory.EnumerateFiles(folderName, "*.msg")) {
-                    string ifHaveAtt;
-                    ifHaveAtt = "false";
+                    string ifHaveAtt = "false";
                     double dLength = new System.IO.FileInfo(strFile).Length / 1024;
 
-                    MailMessage message = null;
-                    MapiMessage mapimsg = null;
-                    message = MailMessage.Load(strFile);
-                    mapimsg = MapiMessage.FromMailMessage(message, MapiConversionOptions.UnicodeFormat);
+                    MailMessage message = MailMessage.Load(strFile);
+                    MapiMessage mapimsg = MapiMessage.FromMailMessage(message, MapiConversionOptions.UnicodeFormat);
                     if (mapimsg.Attachments.Count > 0) {
                         ifHaveAtt = "true";
                     }
@@ -781,8 +770,7 @@ namespace MsgViewer {
                     removeFlag = removeFlag + 1;
                 }
                 if (node.State == 2 && node.FullName != "DesktopRoot") {
-                    int i;
-                    i = 0;
+                    int i = 0;
                     if (removeList.Count > 0) {
                         removeList.Clear();
                     }
