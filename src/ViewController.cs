@@ -430,18 +430,18 @@ namespace MsgViewer {
                     // The duplicate check ends the whole batch only when exactly one folder was
                     // chosen. In that case the alert is shown and the flag and spinner are reset
                     // before returning. Otherwise a folder already added is skipped.
-                    if (FindFileInInputList(dir) && folderUrls.Length == 1) {
-
-                        BeginInvokeOnMainThread(() => {
-                            AddFolderAlert();
-                        });
-                        AddFolderFlag = 0;
-                        BeginInvokeOnMainThread(() => {
-                            HideProgressBar();
-                        });
-                        return;
-                    }
                     if (FindFileInInputList(dir)) {
+                        if (folderUrls.Length == 1) {
+
+                            BeginInvokeOnMainThread(() => {
+                                AddFolderAlert();
+                            });
+                            AddFolderFlag = 0;
+                            BeginInvokeOnMainThread(() => {
+                                HideProgressBar();
+                            });
+                            return;
+                        }
                         continue;
                     }
                     inputList.Add(dir);
